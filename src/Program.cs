@@ -49,7 +49,7 @@ namespace DataConvertCSharp
                     case ".xps":
                     case ".docm":
                     case ".docx":
-                        result = ConvertWordToPdf(sourcePath, destinationPath);
+                        result = ConvertWordToPdf(sourcePath, destinationPath, password);
                         break;
                     case ".ppt":
                     case ".pptx":
@@ -57,7 +57,7 @@ namespace DataConvertCSharp
                         break;
                     case ".xls":
                     case ".xlsx":
-                        result = ConvertExcelToPdf(sourcePath, destinationPath);
+                        result = ConvertExcelToPdf(sourcePath, destinationPath, password);
                         break;
                     default:
                         // Thrown rather than returned so the matching catch below maps it to exit
@@ -79,7 +79,7 @@ namespace DataConvertCSharp
             }
         }
 
-        private static bool ConvertWordToPdf(string sourcePath, string destinationPath)
+        private static bool ConvertWordToPdf(string sourcePath, string destinationPath, string password)
         {
             Word.Application wordApp = null;
             Word.Document wordDoc = null;
@@ -117,7 +117,8 @@ namespace DataConvertCSharp
                     ReadOnly: true,
                     AddToRecentFiles: false,
                     Visible: false,
-                    OpenAndRepair: true);
+                    OpenAndRepair: true,
+                    PasswordDocument: password);
 
                 // The timer is stopped here, so the 5000 ms limit covers only opening the
                 // document, not the PDF export below.
@@ -326,7 +327,7 @@ namespace DataConvertCSharp
             }
         }
 
-        private static bool ConvertExcelToPdf(string sourcePath, string destinationPath)
+        private static bool ConvertExcelToPdf(string sourcePath, string destinationPath, string password)
         {
             Excel.Application excelApp = null;
             Excel.Workbook? workbook = null;
@@ -353,7 +354,7 @@ namespace DataConvertCSharp
                 };
 
                 timer.Start();
-                workbook = excelApp.Workbooks.Open(sourcePath);
+                workbook = excelApp.Workbooks.Open(sourcePath, Password: password);
 
                 // Writes one PDF per worksheet next to destinationPath. Only the file name of
                 // destinationPath is used as a prefix. For example, "out\report.pdf" with sheet
