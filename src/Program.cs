@@ -156,16 +156,16 @@ namespace DataConvertCSharp
             }
             finally
             {
-                CleanupWord(wordApp, wordDoc);
+                CleanupWord(wordApp, wordDoc, killProcesses: false);
             }
         }
 
         /// <summary>
         /// Called from both the timeout handler and the finally block, so it can run twice for one
         /// conversion. Every step swallows its own errors so that a second call on already-closed
-        /// objects cannot throw.
+        /// objects cannot throw. Only the timeout handler kills the WINWORD processes.
         /// </summary>
-        private static void CleanupWord(Word.Application wordApp, Word.Document wordDoc)
+        private static void CleanupWord(Word.Application wordApp, Word.Document wordDoc, bool killProcesses = true)
         {
             // The document and the application are released in separate try blocks, so a failure
             // on the document still lets the application quit.
@@ -194,7 +194,10 @@ namespace DataConvertCSharp
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
-            KillWordProcesses();
+            if (killProcesses)
+            {
+                KillWordProcesses();
+            }
         }
 
         /// <summary>

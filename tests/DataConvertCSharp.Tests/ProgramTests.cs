@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -54,9 +55,14 @@ namespace DataConvertCSharp.Tests
             var source = Package("report.DOCX", ("word/document.xml",
                 $"<w:document {W}><w:body><w:p><w:r><w:t>Quarterly </w:t></w:r><w:r><w:t>report</w:t></w:r></w:p><w:p><w:r><w:t>All is well</w:t></w:r></w:p></w:body></w:document>"));
             var pdf = Path.Combine(dir, "report.pdf");
+            // Stands for the user's own Word, which a conversion must leave running.
+            File.Copy("/bin/sleep", Path.Combine(dir, "WINWORD"));
+            using var word = Process.Start(Path.Combine(dir, "WINWORD"), "60");
 
             var (code, output) = Run(source, pdf);
 
+            Assert.False(word.WaitForExit(500));
+            word.Kill();
             Assert.Equal(1, code);
             Assert.Contains("Word document converted successfully to PDF!", output);
             var text = Assert.Single(Pages(pdf));
