@@ -265,15 +265,31 @@ namespace DataConvertCSharp
             }
             finally
             {
-                ppt?.Close();
-                if (ppt != null)
+                // The timeout handler may already have closed and released both objects, so each
+                // step swallows its errors, as in CleanupPowerPoint.
+                try
                 {
-                    Marshal.ReleaseComObject(ppt);
+                    ppt?.Close();
+                    if (ppt != null)
+                    {
+                        Marshal.ReleaseComObject(ppt);
+                    }
                 }
-                if (powerPointApp != null)
+                catch
                 {
-                    powerPointApp.Quit();
-                    Marshal.ReleaseComObject(powerPointApp);
+                    // Ignore cleanup errors
+                }
+                try
+                {
+                    if (powerPointApp != null)
+                    {
+                        powerPointApp.Quit();
+                        Marshal.ReleaseComObject(powerPointApp);
+                    }
+                }
+                catch
+                {
+                    // Ignore cleanup errors
                 }
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
@@ -396,16 +412,31 @@ namespace DataConvertCSharp
             finally
             {
                 // Close(false) discards changes. The finally block runs on both success and error,
-                // but it does not kill EXCEL processes.
-                workbook?.Close(false);
-                if (workbook != null)
+                // but it does not kill EXCEL processes. The timeout handler may already have closed
+                // and released both objects, so each step swallows its errors, as in CleanupExcel.
+                try
                 {
-                    Marshal.ReleaseComObject(workbook);
+                    workbook?.Close(false);
+                    if (workbook != null)
+                    {
+                        Marshal.ReleaseComObject(workbook);
+                    }
                 }
-                if (excelApp != null)
+                catch
                 {
-                    excelApp.Quit();
-                    Marshal.ReleaseComObject(excelApp);
+                    // Ignore cleanup errors
+                }
+                try
+                {
+                    if (excelApp != null)
+                    {
+                        excelApp.Quit();
+                        Marshal.ReleaseComObject(excelApp);
+                    }
+                }
+                catch
+                {
+                    // Ignore cleanup errors
                 }
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
