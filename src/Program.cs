@@ -453,7 +453,7 @@ namespace DataConvertCSharp
             {
                 if (excelDoc != null)
                 {
-                    excelDoc.Close(SaveChanges: Excel.XlSaveAction.xlDoNotSaveChanges);
+                    excelDoc.Close(SaveChanges: false);
                 }
                 Marshal.ReleaseComObject(excelDoc);
             }

@@ -9,7 +9,6 @@ using Microsoft.Office.Core;
 namespace Microsoft.Office.Interop.Excel
 {
     public enum XlFixedFormatType { xlTypePDF }
-    public enum XlSaveAction { xlDoNotSaveChanges }
 
     public class Application
     {
