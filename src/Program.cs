@@ -447,7 +447,7 @@ namespace DataConvertCSharp
         /// Same two-stage release as CleanupWord, followed by killing every EXCEL process for this
         /// user.
         /// </summary>
-        private static void CleanupExcel(Excel.Application exceldApp, Excel.Workbook excelDoc)
+        private static void CleanupExcel(Excel.Application excelApp, Excel.Workbook excelDoc)
         {
             try
             {
@@ -464,10 +464,10 @@ namespace DataConvertCSharp
 
             try
             {
-                if (exceldApp != null)
+                if (excelApp != null)
                 {
-                    exceldApp.Quit();
-                    Marshal.ReleaseComObject(exceldApp);
+                    excelApp.Quit();
+                    Marshal.ReleaseComObject(excelApp);
                 }
             }
             catch
