@@ -120,7 +120,7 @@ namespace DataConvertCSharp
                     OpenAndRepair: true,
                     PasswordDocument: password);
 
-                // The timer is stopped here, so the 5000 ms limit covers only opening the
+                // The timer is stopped here, so the TIMEOUT limit covers only opening the
                 // document, not the PDF export below.
                 timer.Stop();
 
