@@ -265,42 +265,15 @@ namespace DataConvertCSharp
             }
             finally
             {
-                // The timeout handler may already have closed and released both objects, so each
-                // step swallows its errors, as in CleanupPowerPoint.
-                try
-                {
-                    ppt?.Close();
-                    if (ppt != null)
-                    {
-                        Marshal.ReleaseComObject(ppt);
-                    }
-                }
-                catch
-                {
-                    // Ignore cleanup errors
-                }
-                try
-                {
-                    if (powerPointApp != null)
-                    {
-                        powerPointApp.Quit();
-                        Marshal.ReleaseComObject(powerPointApp);
-                    }
-                }
-                catch
-                {
-                    // Ignore cleanup errors
-                }
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
+                CleanupPowerPoint(powerPointApp, ppt, killProcesses: false);
             }
         }
 
         /// <summary>
-        /// Same two-stage release as CleanupWord, followed by killing every POWERPNT process for
-        /// this user.
+        /// Same two-stage release as CleanupWord, followed, from the timeout handler only, by
+        /// killing every POWERPNT process for this user.
         /// </summary>
-        private static void CleanupPowerPoint(PowerPoint.Application powerPointApp, PowerPoint.Presentation powerPointDoc)
+        private static void CleanupPowerPoint(PowerPoint.Application powerPointApp, PowerPoint.Presentation powerPointDoc, bool killProcesses = true)
         {
             try
             {
@@ -328,7 +301,10 @@ namespace DataConvertCSharp
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
-            KillPowerPointProcesses();
+            if (killProcesses)
+            {
+                KillPowerPointProcesses();
+            }
         }
 
         private static void KillPowerPointProcesses()
@@ -411,43 +387,17 @@ namespace DataConvertCSharp
             }
             finally
             {
-                // Close(false) discards changes. The finally block runs on both success and error,
-                // but it does not kill EXCEL processes. The timeout handler may already have closed
-                // and released both objects, so each step swallows its errors, as in CleanupExcel.
-                try
-                {
-                    workbook?.Close(false);
-                    if (workbook != null)
-                    {
-                        Marshal.ReleaseComObject(workbook);
-                    }
-                }
-                catch
-                {
-                    // Ignore cleanup errors
-                }
-                try
-                {
-                    if (excelApp != null)
-                    {
-                        excelApp.Quit();
-                        Marshal.ReleaseComObject(excelApp);
-                    }
-                }
-                catch
-                {
-                    // Ignore cleanup errors
-                }
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
+                // The finally block runs on both success and error, but it does not kill EXCEL
+                // processes.
+                CleanupExcel(excelApp, workbook, killProcesses: false);
             }
         }
 
         /// <summary>
-        /// Same two-stage release as CleanupWord, followed by killing every EXCEL process for this
-        /// user.
+        /// Same two-stage release as CleanupWord, followed, from the timeout handler only, by
+        /// killing every EXCEL process for this user.
         /// </summary>
-        private static void CleanupExcel(Excel.Application excelApp, Excel.Workbook excelDoc)
+        private static void CleanupExcel(Excel.Application excelApp, Excel.Workbook excelDoc, bool killProcesses = true)
         {
             try
             {
@@ -478,7 +428,10 @@ namespace DataConvertCSharp
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
-            KillExcelProcesses();
+            if (killProcesses)
+            {
+                KillExcelProcesses();
+            }
         }
 
         private static void KillExcelProcesses()
